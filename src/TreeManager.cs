@@ -249,13 +249,13 @@ namespace NoteLens
 					break;
 
 				case Type.Filesystem :
-					if (note.Source == Note.Sources.FileSystem || note.Source == Note.Sources.NONE)
+					if (note.Source == Note.Sources.FileSystem || note.Source == Note.Sources.Note)
 						if (node != fileSystemNode)
 							effect = DragDropEffects.Move;
 					break;
 
 				case Type.Contacts :
-					if (note.Source == Note.Sources.NONE)
+					if (note.Source == Note.Sources.Note)
 						effect = DragDropEffects.Move;
 					break;
 
