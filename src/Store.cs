@@ -165,10 +165,10 @@ namespace NoteLens
 		public static string GetAbsolutePath(string path)
 		{
 			// A path is taken as relative unless its second character is a drive colon or it
-			// starts with a backslash. For example "note5.txt" becomes storeFolder + "\note5.txt",
-			// while "C:\x.txt" and "\\server\x" are left alone. Null or one-character paths come
-			// back unchanged.
-			if ((path != null) && (path.Length >= 2) && (path[1] != ':') && (path[0] != '\\') && (path[1] != '\\'))
+			// starts with a backslash or a slash. For example "note5.txt" becomes storeFolder +
+			// "\note5.txt", while "C:\x.txt", "\\server\x" and "/home/u/x.txt" are left alone.
+			// Null or one-character paths come back unchanged.
+			if ((path != null) && (path.Length >= 2) && (path[1] != ':') && (path[0] != '\\') && (path[0] != '/') && (path[1] != '\\'))
 			{
 				path = storeFolder + "\\" + path;
 			}
@@ -553,10 +553,10 @@ namespace NoteLens
 			Note newNote;
 			// add any new notes, checking to see that the file is new 
 			string[] paths = Directory.GetFiles(storeFolder);
-			// Lookup uses exact string keys, so a note stored under a differently written path for
-			// the same file is sent to import again.
+			// The notes' paths are the store folder, a backslash and the file name, so each file is
+			// looked up in that form, whatever separator the directory listing used.
 			foreach (string p in paths)
-				if ((newNote = (Note) noteFiles[p]) == null) notelens.AddNoteToImport(p);
+				if ((newNote = (Note) noteFiles[storeFolder + "\\" + Path.GetFileName(p)]) == null) notelens.AddNoteToImport(p);
 		}
 
 		/// <summary>
