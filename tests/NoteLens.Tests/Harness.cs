@@ -129,5 +129,42 @@ namespace NoteLens.Tests
 			};
 			timer.Start();
 		}
+			/// <summary>
+		/// Drags the note onto the tree node, through the tree's DragOver and DragDrop events;
+		/// returns the effect that DragOver allowed.
+		/// </summary>
+		public static DragDropEffects Drop(NoteLensForm notelens, Note note, TreeNode node)
+		{
+			TreeView tree = notelens.TreeView;
+			node.EnsureVisible();
+			System.Drawing.Point point = tree.PointToScreen(new System.Drawing.Point(node.Bounds.X + 2, node.Bounds.Y + node.Bounds.Height / 2));
+			DragEventArgs e = new DragEventArgs(new DataObject(note), 0, point.X, point.Y, DragDropEffects.Move | DragDropEffects.Copy, DragDropEffects.None);
+			Raise(tree, "OnDragOver", e);
+			if (e.Effect != DragDropEffects.None)
+				Raise(tree, "OnDragDrop", e);
+			return e.Effect;
+		}
+
+		/// <summary>
+		/// Types the label into the node's label editor and ends the edit, as the user does.
+		/// </summary>
+		public static void EditLabel(TreeNode node, string label)
+		{
+			if (!node.IsEditing)
+				node.BeginEdit();
+			node.TreeView.Controls.OfType<TextBox>().First().Text = label;
+			node.EndEdit(false);
+			Application.DoEvents();
+		}
+
+		public static void Raise(Control control, string method, EventArgs e)
+		{
+			typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] {e});
+		}
+
+		public static Note NoteOf(NoteLensForm notelens, string subject)
+		{
+			return notelens.Store.Notes.Cast<Note>().First(note => note.Subject == subject);
+		}
 	}
 }
