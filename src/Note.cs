@@ -333,9 +333,9 @@ namespace NoteLens
 				category = category.ToLower();
 				foreach (string cat in categories)
 				{
-					// Prefix match, ignoring case: looking up "work" also matches "workshop", so
-					// AddCategory skips a category when an existing one starts with it.
-					if (cat.ToLower().StartsWith(category))
+					// Ignoring case, the category matches itself and its sub-categories: looking up
+					// "work" matches "work" and "work.projects", but not "workshop".
+					if (cat.ToLower().Equals(category) || cat.ToLower().StartsWith(category + "."))
 					{
 						catIdx = idx;
 						break;

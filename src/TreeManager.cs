@@ -659,9 +659,9 @@ namespace NoteLens
 								{
 									foreach (string nodeCategory in categories)
 									{
-										// Prefix match, so a parent category lights up when the
-										// note is in one of its subcategories.
-										if (nodeCategory.StartsWith(nodeCat))
+										// A parent category lights up when the note is in one of
+										// its subcategories.
+										if (nodeCategory.Equals(nodeCat) || nodeCategory.StartsWith(nodeCat + "."))
 										{
 											nodeHit = true;
 											break;
@@ -781,8 +781,8 @@ namespace NoteLens
 					ArrayList notesToModify = new ArrayList();
 					foreach (Note note in notelens.Store.Notes)
 					{
-						// Only notes outside the trash take the new category name.
-						if (!note.Trash && note.GetCategoryIndex(oldCategory) != -1)
+						// Trashed notes take the new name too, so a restored note comes back in it.
+						if (note.GetCategoryIndex(oldCategory) != -1)
 						{
 							notesToModify.Add(note);
 						}
