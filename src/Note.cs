@@ -385,11 +385,11 @@ namespace NoteLens
 				{
 					string fName = (new FileInfo(FileName)).Name;
 					string storeFolder = notelens.Store.StoreFolder;
-					// The source is switched before the move; if File.Move throws, the note stays
-					// a Note that still points at its old path.
+					// The source is switched after the move, so a failed move leaves the note as
+					// it was.
 					string destFile = storeFolder + "\\" + fName;
-					this.source = Sources.Note;
 					File.Move(FileName, destFile);
+					this.source = Sources.Note;
 					FileName = destFile;
 				}
 				else if (source == Sources.Contact)

@@ -126,7 +126,8 @@ namespace NoteLens
 
 					foreach (string drive in drives)
 					{
-						fsNode = AddFilesystemItemImpl(fileSystemNode, drive.Substring(0, 2));
+						// "C:\" gives "C:"; Mono's one root "/" gives "/.", which still names it.
+						fsNode = AddFilesystemItemImpl(fileSystemNode, (drive + ".").Substring(0, 2));
 						// The empty placeholder child makes the drive show an expand button
 						// without reading its folders yet. ExpandFilesystemNode replaces it when
 						// the node is opened.

@@ -85,6 +85,17 @@ namespace NoteLens.Tests
 			return notelens;
 		}
 
+		/// <summary>
+		/// Writes a file in a folder outside the store, under the test's HOME, and returns its path.
+		/// </summary>
+		public static string OutsideFile(string name, string text)
+		{
+			string folder = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "outside");
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, name), text);
+			return Path.Combine(folder, name);
+		}
+
 		public static string StoreFolder
 		{
 			get { return Path.Combine(NoteLensForm.NoteLensFolder.Replace('\\', '/'), "store"); }

@@ -85,8 +85,7 @@ namespace NoteLens.Tests
 				Harness.Drop(notelens, Harness.NoteOf(notelens, "Bob"), tree.ContactNode);
 				Harness.Drop(notelens, Harness.NoteOf(notelens, "Binned"), tree.TrashNode);
 				Harness.NoteOf(notelens, "Hello").Source = Note.Sources.Email;
-				File.WriteAllText(Path.Combine(Path.GetTempPath(), "Loose.txt"), "Loose");
-				notelens.Import(new[] {Path.Combine(Path.GetTempPath(), "Loose.txt")});
+				notelens.Import(new[] {Harness.OutsideFile("Loose.txt", "Loose")});
 
 				var views = new[] {
 					new {Node = (TreeNode) tree.AllNode, Notes = new[] {"Bob", "Hello", "Loose", "Plain", "Starred"}},
