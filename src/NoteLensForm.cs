@@ -663,16 +663,16 @@ namespace NoteLens
 		}
 
 		/// <summary>
-		/// Saves the editor's text into the current note when the user changed it.
+		/// Saves the editor's text into the current note when the user changed it; true when saved.
 		/// </summary>
-		private void SaveCurrentNote()
+		private bool SaveCurrentNote()
 		{
-			if (currentNote != null && currentNote.Changed)
-			{
-				currentNote.Changed = false;
-				log.LogUsageChange();
-				currentNote.Body = editor.Text;
-			}
+			if (currentNote == null || !currentNote.Changed)
+				return false;
+			currentNote.Changed = false;
+			log.LogUsageChange();
+			currentNote.Body = editor.Text;
+			return true;
 		}
 
 		private NTreeNode SelectedCategory
@@ -1048,11 +1048,11 @@ namespace NoteLens
 		{
 			if (updating || noteList.SelectedNote == currentNote)
 				return;
-			// A changed note is saved, and the list shows its new subject in its new place.
-			if (currentNote != null && currentNote.Changed)
-				UpdateNoteList();
-			else
-				ShowNote(noteList.SelectedNote);
+			// A changed note is saved, and once this event is over the list shows its new subject
+			// in its new place.
+			if (SaveCurrentNote())
+				BeginInvoke(new MethodInvoker(UpdateNoteList));
+			ShowNote(noteList.SelectedNote);
 		}
 
 		private void noteList_ColumnClick(object sender, System.Windows.Forms.ColumnClickEventArgs e)

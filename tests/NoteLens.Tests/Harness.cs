@@ -170,7 +170,7 @@ namespace NoteLens.Tests
 
 		public static void Raise(Control control, string method, EventArgs e)
 		{
-			typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] {e});
+			control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] {e});
 		}
 
 		public static Note NoteOf(NoteLensForm notelens, string subject)
