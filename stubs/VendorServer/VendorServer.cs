@@ -7,7 +7,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 
-namespace VendorServer
+namespace Stubs
 {
 	public class VendorServer
 	{
