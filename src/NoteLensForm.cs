@@ -652,8 +652,9 @@ namespace NoteLens
 		{
 			SaveCurrentNote();
 			currentNote = note;
+			string body = (note == null) ? null : note.Body;
 			updating = true;
-			editor.Text = (note == null || note.Body == null) ? "" : note.Body.Replace("\n", "\r\n");
+			editor.Text = (body == null) ? "" : body.Replace("\n", "\r\n");
 			updating = false;
 			editor.ReadOnly = (note == null);
 			if (note != null)
@@ -895,6 +896,7 @@ namespace NoteLens
 				return;
 			SaveCurrentNote();
 			currentNote.Exclude();
+			log.LogUsageDelete();
 			UpdateNoteList();
 		}
 
