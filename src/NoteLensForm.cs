@@ -1002,7 +1002,13 @@ namespace NoteLens
 		private void treeView_AfterCollapse(object sender, System.Windows.Forms.TreeViewEventArgs e)
 		{
 			if (showFullFilesystem && ((NTreeNode) e.Node).Type == TreeManager.Type.Filesystem)
+			{
+				// A selected folder below gives way to this one before the folders below are
+				// dropped; Mono's tree fails when it has to choose another itself.
+				if (treeView.SelectedNode != null && treeView.SelectedNode.FullPath.StartsWith(e.Node.FullPath + treeView.PathSeparator))
+					treeView.SelectedNode = e.Node;
 				treeManager.CollapseFilesystemNode((NTreeNode) e.Node);
+			}
 		}
 
 		private void noteList_ItemDrag(object sender, System.Windows.Forms.ItemDragEventArgs e)
