@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -30,6 +32,9 @@ namespace NoteLens.Tests
 				if (!home.StartsWith(Path.GetTempPath()))
 					throw new InvalidOperationException("Run the tests with a HOME of their own (see README).");
 				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
+				// The licence's calls to the vendor go to a port of this machine where nothing answers.
+				Constants.TRACK_INSTALL_URL = "http://localhost:" + FreePort() + "/db/trackinstall.php";
+				Constants.REGISTERED_NAME_URL = "http://localhost:" + FreePort() + "/db/getname.php";
 				ManualResetEvent ready = new ManualResetEvent(false);
 				Thread thread = new Thread(delegate ()
 				{
@@ -94,6 +99,15 @@ namespace NoteLens.Tests
 			Directory.CreateDirectory(folder);
 			File.WriteAllText(Path.Combine(folder, name), text);
 			return Path.Combine(folder, name);
+		}
+
+		public static int FreePort()
+		{
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint) free.LocalEndpoint).Port;
+			free.Stop();
+			return port;
 		}
 
 		public static string StoreFolder

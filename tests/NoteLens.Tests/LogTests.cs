@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using NoteLens;
@@ -22,10 +20,7 @@ namespace NoteLens.Tests
 		/// </summary>
 		private static int PointLogUrlHere()
 		{
-			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-			free.Start();
-			int port = ((IPEndPoint) free.LocalEndpoint).Port;
-			free.Stop();
+			int port = Harness.FreePort();
 			Constants.LOG_URL = "http://localhost:" + port + "/LogServer/LogServer.aspx";
 			return port;
 		}

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using NoteLens;
 using Xunit;
 
@@ -20,18 +19,21 @@ namespace NoteLens.Tests
 				Assert.Equal(TreeManager.TREE_ALL, notelens.TreeView.SelectedNode.Text);
 				Assert.Equal(new[] {"Meeting notes", "Shopping list"}, Harness.Listed(notelens).OrderBy(s => s));
 
-				notelens = Harness.Restart(notelens);
-				Assert.Equal(new[] {"Meeting notes", "Shopping list"}, Harness.Listed(notelens).OrderBy(s => s));
+				notelens.Close();
+				File.WriteAllText(Path.Combine(Harness.StoreFolder, "note2.txt"), "Board meeting\nbudget");
+				notelens = Harness.Restart(null);
+				Assert.Equal(new[] {"Board meeting", "Shopping list"}, Harness.Listed(notelens).OrderBy(s => s));
+				Harness.Find<TextBox>(notelens, "searchBox").Text = "board";
+				Assert.Equal(new[] {"Board meeting"}, Harness.Listed(notelens));
 				notelens.Close();
 			});
 		}
 
 		[Fact]
-		public void TrialLicenceDialogRefusesAWrongKeycodeAndCancelEndsTheProgram()
+		public void TrialLicenceDialogRefusesAWrongKeycodeCancelEndsTheProgramAnEmptyOneContinues()
 		{
 			Harness.Run(delegate
 			{
-				Registry.CurrentUser.DeleteSubKeyTree(Constants.KEY_SOFTWARE, false);
 				string message = null;
 				Harness.WhenOpen<LicenseDialog>(dialog =>
 				{
@@ -43,14 +45,17 @@ namespace NoteLens.Tests
 				Constants.REQUIRES_LICENSE = true;
 				try
 				{
-					Assert.Null(NoteLensForm.Start());
+					Assert.Null(Harness.StartNew());
+					Assert.Contains("'4012345678' is invalid", message);
+					Harness.WhenOpen<LicenseDialog>(dialog => Harness.Find<Button>(dialog, "ok").PerformClick());
+					NoteLensForm notelens = Harness.Restart(null);
+					Assert.True(notelens.License.IsTrial);
+					notelens.Close();
 				}
 				finally
 				{
 					Constants.REQUIRES_LICENSE = false;
 				}
-				Assert.Contains("'4012345678' is invalid", message);
-				Assert.True(License.ReadLicense().IsTrial);
 			});
 		}
 	}
