@@ -863,7 +863,7 @@ namespace NoteLens
 		/// Draws the current note's text within the page's margins, for the preview and the
 		/// printer alike.
 		/// </summary>
-		public void PrintPage(object sender, PrintPageEventArgs e)
+		private void PrintPage(object sender, PrintPageEventArgs e)
 		{
 			string text = (currentNote == null) ? null : currentNote.Body;
 			if (text != null)
