@@ -1040,6 +1040,7 @@ namespace NoteLens
 			{
 				SaveCurrentNote();
 				treeManager.DropNote(note, node);
+				treeManager.UpdateTree(treeView.Nodes, currentNote);
 				if (node.Type == TreeManager.Type.Category)
 					log.LogUsageCatChange();
 			}

@@ -20,7 +20,9 @@ namespace NoteLens.Tests
 				Note memo = Harness.NoteOf(notelens, "Memo"), report = Harness.NoteOf(notelens, "report");
 				TreeNode outside = tree.FileSystemNode.Nodes[0];
 
+				notelens.NoteList.SelectedNote = memo;
 				Assert.Equal(DragDropEffects.Copy, Harness.Drop(notelens, memo, tree.FavoriteNode));
+				Assert.Equal(Constants.TREE_HILIGHT_COLOR, tree.FavoriteNode.BackColor);
 				Assert.Equal(DragDropEffects.Move, Harness.Drop(notelens, memo, tree.ContactNode));
 				Assert.Equal(Note.Sources.Contact, memo.Source);
 				Assert.Equal(DragDropEffects.None, Harness.Drop(notelens, memo, outside));
