@@ -307,8 +307,8 @@ namespace NoteLens
 		public void AddCategory(string category)
 		{
 			int catIdx = GetCategoryIndex(category);
-			// if it does not exist yet...
-			if (catIdx == -1)
+			// if the note does not hold it yet; holding a sub-category of it does not count...
+			if (catIdx == -1 || !categories[catIdx].ToLower().Equals(category.ToLower()))
 			{
 				int size = 1;
 				if (categories != null)
@@ -334,12 +334,12 @@ namespace NoteLens
 				foreach (string cat in categories)
 				{
 					// Ignoring case, the category matches itself and its sub-categories: looking up
-					// "work" matches "work" and "work.projects", but not "workshop".
-					if (cat.ToLower().Equals(category) || cat.ToLower().StartsWith(category + "."))
-					{
+					// "work" matches "work" and "work.projects", but not "workshop". The category
+					// itself comes first, so a note in "work.projects" and "work" gives "work".
+					if (cat.ToLower().Equals(category))
+						return idx;
+					if (catIdx == -1 && cat.ToLower().StartsWith(category + "."))
 						catIdx = idx;
-						break;
-					}
 					idx++;
 				}
 			}

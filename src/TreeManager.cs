@@ -619,9 +619,11 @@ namespace NoteLens
 				}
 			}
 
+			// A note may hold the category and its sub-categories; each of them goes with the node.
 			foreach (Note note in notesToModify)
 			{
-				note.DeleteCategory(category);
+				while (note.GetCategoryIndex(category) != -1)
+					note.DeleteCategory(category);
 			}
 
 			RemoveNode(node);

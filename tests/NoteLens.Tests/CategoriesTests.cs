@@ -68,8 +68,8 @@ namespace NoteLens.Tests
 		{
 			Harness.Run(delegate
 			{
-				NoteLensForm notelens = Harness.StartNew("note1.txt", "Lathe");
-				Note lathe = Harness.NoteOf(notelens, "Lathe");
+				NoteLensForm notelens = Harness.StartNew("note1.txt", "Lathe", "note2.txt", "Plan");
+				Note lathe = Harness.NoteOf(notelens, "Lathe"), plan = Harness.NoteOf(notelens, "Plan");
 				TreeNode work = notelens.TreeManager.AddCategory("Work");
 				Harness.Drop(notelens, lathe, notelens.TreeManager.AddCategory("Workshop"));
 				notelens.NoteList.SelectedNote = lathe;
@@ -79,6 +79,16 @@ namespace NoteLens.Tests
 
 				Harness.Drop(notelens, lathe, work);
 				Assert.Equal(new[] {"Workshop", "Work"}, lathe.Categories);
+
+				// A note in a sub-category is put in its parent too, once, and loses both with it.
+				Harness.Drop(notelens, plan, notelens.TreeManager.AddCategory("Work.Projects"));
+				Harness.Drop(notelens, plan, work);
+				Harness.Drop(notelens, plan, work);
+				Assert.Equal(new[] {"Work.Projects", "Work"}, plan.Categories);
+				notelens.TreeView.SelectedNode = work;
+				Harness.Click(notelens, "Category", "Delete Category");
+				Assert.Null(plan.Categories);
+				Assert.Equal(new[] {"Workshop"}, lathe.Categories);
 				notelens.Close();
 			});
 		}
