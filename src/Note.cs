@@ -395,7 +395,11 @@ namespace NoteLens
 				else if (source == Sources.Contact)
 					this.source = Sources.Note;
 			}
-			catch (Exception e){ Console.WriteLine(e.ToString()); }
+			catch (Exception e)
+			{
+				MessageBox.Show(notelens, "Unable to move note: " + FileName + "\n" + e.Message,
+					"NoteLens Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+			}
 		}
 
 		/// <summary>

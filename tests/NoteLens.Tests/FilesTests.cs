@@ -53,7 +53,10 @@ namespace NoteLens.Tests
 				string file = Harness.OutsideFile("note1.txt", "Outside");
 				notelens.Import(new[] {file});
 				Note outside = Harness.NoteOf(notelens, "note1");
+				bool warned = false;
+				Harness.WhenOpen<Form>(box => { warned = true; box.Close(); }, "NoteLens Warning");
 				Harness.Drop(notelens, outside, notelens.TreeManager.NoteNode);
+				Assert.True(warned);
 				Assert.Equal(Note.Sources.FileSystem, outside.Source);
 				Assert.True(File.Exists(file));
 				notelens.Close();

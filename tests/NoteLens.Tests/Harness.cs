@@ -137,15 +137,15 @@ namespace NoteLens.Tests
 		}
 
 		/// <summary>
-		/// Runs the action on the dialog of the type once it is open.
+		/// Runs the action on the dialog of the type, and of the title when one is given, once it is open.
 		/// </summary>
-		public static void WhenOpen<T>(Action<T> action) where T : Form
+		public static void WhenOpen<T>(Action<T> action, string title = null) where T : Form
 		{
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 100;
 			timer.Tick += delegate
 			{
-				T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(form => form.Visible);
+				T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(form => form.Visible && (title == null || form.Text == title));
 				if (dialog != null)
 				{
 					timer.Stop();
