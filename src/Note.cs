@@ -255,7 +255,14 @@ namespace NoteLens
 				{
 					date = File.GetLastWriteTime(FileName);
 					UpdateSubjectFromFile();
-					notelens.Index.UpdateIndex(this);
+					// While the index is closed, the update is queued on the store, as ScanNotes does.
+					if (notelens.Index == null)
+					{
+						notelens.Store.IndexOutOfDate = true;
+						notelens.Store.AddNoteForLaterIndex(this);
+					}
+					else
+						notelens.Index.UpdateIndex(this);
 				}
 				string body = null;
 				try
