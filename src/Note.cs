@@ -437,7 +437,6 @@ namespace NoteLens
 					}
 					fileNameSb.Append(".txt");
 					fname = fileNameSb.ToString();
-					source = Sources.FileSystem;
 				}
 				else // strip it from the file name
 					fname = (new FileInfo(FileName)).Name;
@@ -458,6 +457,8 @@ namespace NoteLens
 					incrementCount++;
 				}
 				File.Move(FileName, destFileName);
+				// Switched after the move, so a failed move leaves a stored note as it was.
+				source = Sources.FileSystem;
 				FileName = destFileName;
 			}
 		}
