@@ -190,6 +190,9 @@ namespace NoteLens
 
 		private void AppendUsageLog(UsageType type, string arg1, string arg2, string arg3, string arg4, string arg5)
 		{
+			// Nothing is logged unless the user takes part in the feedback program.
+			if (!notelens.LogUsage)
+				return;
 			lock (this)
 			{
 				if (usageWriter == null)
