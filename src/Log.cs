@@ -358,6 +358,9 @@ namespace NoteLens
 						if (needToReRename)
 						{
 							Close();
+							// What was logged during the upload follows the entries that were not sent.
+							if (File.Exists(filename))
+								File.AppendAllText(tempFilename, File.ReadAllText(filename));
 							File.Delete(filename);
 							File.Move(tempFilename, filename);
 						}
