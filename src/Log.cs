@@ -373,6 +373,7 @@ namespace NoteLens
 			}
 			catch (Exception)
 			{
+				return false;
 			}
 			return !needToReRename;
 		}
