@@ -32,6 +32,7 @@ namespace NoteLens
 
 			SolidBrush whiteBrush = new SolidBrush(Color.White);
 			g.FillRectangle (whiteBrush, this.ClientRectangle);
+			whiteBrush.Dispose();
 
 			Rectangle rectangle = this.ClientRectangle;
 			rectangle.Inflate(-30, -30);
