@@ -578,7 +578,7 @@ namespace NoteLens
 			
 			foreach (TreeNode curNode in nodes)
 			{
-				if (curNode.Text.Equals(category))
+				if (curNode.ToString().Equals(category))
 				{
 					nodesToDel.Add(curNode);
 				}
