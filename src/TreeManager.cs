@@ -792,16 +792,32 @@ namespace NoteLens
 					}
 
 					// Notes are changed from the snapshot list rather than while enumerating the
-					// store.
+					// store. The category and its sub-categories are renamed: "Work.Projects"
+					// becomes "Job.Projects".
 					foreach (Note note in notesToModify)
 					{
-						note.DeleteCategory(oldCategory);
-						note.AddCategory(newCategory);
+						ArrayList renamed = new ArrayList();
+						while (note.GetCategoryIndex(oldCategory) != -1)
+						{
+							string category = note.Categories[note.GetCategoryIndex(oldCategory)];
+							note.DeleteCategory(category);
+							renamed.Add(newCategory + category.Substring(oldCategory.Length));
+						}
+						foreach (string category in renamed)
+							note.AddCategory(category);
 					}
 
-					// Update the hash table that contains all nodes
+					// Update the hash table that contains all nodes, the sub-categories' too
 					nodeTable.Remove(oldCategory);
 					nodeTable.Add(newCategory, e.Node);
+					ArrayList subNodes = new ArrayList(e.Node.Nodes);
+					for (int i = 0; i < subNodes.Count; i++)
+					{
+						NTreeNode subNode = (NTreeNode) subNodes[i];
+						subNodes.AddRange(subNode.Nodes);
+						nodeTable.Remove(subNode.ToString());
+						nodeTable.Add(newCategory + subNode.ToString().Substring(oldCategory.Length), subNode);
+					}
 				}
 			}
 		}

@@ -98,14 +98,23 @@ namespace NoteLens.Tests
 		{
 			Harness.Run(delegate
 			{
-				NoteLensForm notelens = Harness.StartNew("note1.txt", "Old");
-				Note old = Harness.NoteOf(notelens, "Old");
-				TreeNode work = notelens.TreeManager.AddCategory("Work");
+				NoteLensForm notelens = Harness.StartNew("note1.txt", "Old", "note2.txt", "Plan");
+				Note old = Harness.NoteOf(notelens, "Old"), plan = Harness.NoteOf(notelens, "Plan");
+				TreeNode work = notelens.TreeManager.AddCategory("Work"), projects = notelens.TreeManager.AddCategory("Work.Projects");
 				Harness.Drop(notelens, old, work);
 				Harness.Drop(notelens, old, notelens.TreeManager.TrashNode);
+				Harness.Drop(notelens, plan, projects);
+				Harness.Drop(notelens, plan, work);
 				Harness.EditLabel(work, "Job");
 				Harness.Drop(notelens, old, notelens.TreeManager.AllNode);
 				Assert.Equal(new[] {"Job"}, old.Categories);
+
+				// The sub-categories are renamed with it, in the notes and in the tree.
+				Assert.Equal(new[] {"Job", "Job.Projects"}, plan.Categories.OrderBy(c => c));
+				notelens.TreeView.SelectedNode = projects;
+				Harness.Click(notelens, "File", "New");
+				Assert.Single(work.Nodes);
+				Assert.Equal(2, Harness.Listed(notelens).Length);
 				notelens.Close();
 			});
 		}
