@@ -185,12 +185,12 @@ namespace NoteLens
 			string result = null;
 			if (path != null)
 			{
-				string g = GetAbsolutePath(path);
+				string absolutePath = GetAbsolutePath(path);
 				// Only paths that start with the store folder are shortened; the + 1 also drops
 				// the separating backslash. Any other path is returned in absolute form.
-				int pos = g.IndexOf(storeFolder);
-				if (pos == 0) result = g.Substring(storeFolder.Length + 1);
-				else result = g;
+				int pos = absolutePath.IndexOf(storeFolder);
+				if (pos == 0) result = absolutePath.Substring(storeFolder.Length + 1);
+				else result = absolutePath;
 			}
 			return result;
 		}
@@ -438,16 +438,16 @@ namespace NoteLens
 										synced = XmlConvert.ToBoolean(reader.Value);
 									}
 								}
-								string[] c2;
-								if (categories == null) c2 = null;
-								else c2 = (string[]) categories.ToArray(typeof(string));
+								string[] noteCategories;
+								if (categories == null) noteCategories = null;
+								else noteCategories = (string[]) categories.ToArray(typeof(string));
 								// Notes whose file is gone are dropped unless they are trashed or
 								// expunged. maxID only counts notes that are kept.
 								if (trash || expunged || File.Exists(name)) {
 									if (id > maxID) maxID = id;
 
 									//Create a note in NoteLens based on the info we just read
-									Note note = new Note(notelens, id, subject, c2, name, source, date);
+									Note note = new Note(notelens, id, subject, noteCategories, name, source, date);
 									note.Trash = trash;
 									if (expunged) note.SetExpungedBit();
 									note.Favorite = favorite;
@@ -550,13 +550,12 @@ namespace NoteLens
 				}
 			} //end foreach
 
-			Note newNote;
 			// add any new notes, checking to see that the file is new 
 			string[] paths = Directory.GetFiles(storeFolder);
 			// The notes' paths are the store folder, a backslash and the file name, so each file is
 			// looked up in that form, whatever separator the directory listing used.
 			foreach (string p in paths)
-				if ((newNote = (Note) noteFiles[storeFolder + "\\" + Path.GetFileName(p)]) == null) notelens.AddNoteToImport(p);
+				if (noteFiles[storeFolder + "\\" + Path.GetFileName(p)] == null) notelens.AddNoteToImport(p);
 		}
 
 		/// <summary>
@@ -613,7 +612,6 @@ namespace NoteLens
 		/// </summary>
 		public Note CreateNoteAndFile(string body, string[] categories, Note.Sources source, DateTime date) 
 		{
-			Note note = null;
 			string name = null;
 			string basename;
 			if (source == Note.Sources.Contact) {
@@ -642,8 +640,7 @@ namespace NoteLens
 			{
 				if (writer != null) writer.Dispose();
 			}
-			note = CreateNote(name, categories, source, date, false, true);
-			return note;
+			return CreateNote(name, categories, source, date, false, true);
 		}
 
 
