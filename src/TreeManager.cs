@@ -74,9 +74,9 @@ namespace NoteLens
 			// manager.
 			if (!showFullTree)
 			{
-				foreach (NTreeNode categoryNode in notelens.TreeManager.categoryNode.Nodes)
+				foreach (NTreeNode catNode in notelens.TreeManager.categoryNode.Nodes)
 				{
-					AddCategories(categoryNode);
+					AddCategories(catNode);
 				}
 			}
 			else
@@ -312,8 +312,7 @@ namespace NoteLens
 		{
 			tree.Nodes.Add(node);
 
-			String s = node.ToString();
-			nodeTable.Add(s, node);
+			nodeTable.Add(node.ToString(), node);
 		}
 
 		delegate void AddNodeDelegate(NTreeNode parent, NTreeNode catNode);
@@ -345,8 +344,7 @@ namespace NoteLens
 			}
 			nodes.Insert(index, node);
 
-			String s = node.ToString();
-			nodeTable.Add(s, node);
+			nodeTable.Add(node.ToString(), node);
 		}
 
 		/// <summary>
@@ -380,9 +378,7 @@ namespace NoteLens
 		/// </summary>
 		private NTreeNode AddFilesystemItemImpl(NTreeNode parent, String fullPath)
 		{
-			NTreeNode node = null;
-
-			node = (NTreeNode) nodeTable[fullPath];
+			NTreeNode node = (NTreeNode) nodeTable[fullPath];
 
 			if (node == null)
 			{
