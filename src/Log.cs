@@ -344,10 +344,10 @@ namespace NoteLens
 							content.Append(s+"\n");
 						}
 					}
-					byte[] stuff = System.Text.Encoding.UTF8.GetBytes(content.ToString());
+					byte[] data = System.Text.Encoding.UTF8.GetBytes(content.ToString());
 					try
 					{
-						wc.UploadData (Constants.LOG_URL, stuff);
+						wc.UploadData (Constants.LOG_URL, data);
 					}
 					catch(WebException)
 					{

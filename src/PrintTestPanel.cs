@@ -37,8 +37,8 @@ namespace NoteLens
 			Rectangle rectangle = this.ClientRectangle;
 			rectangle.Inflate(-30, -30);
 			
-			PageSettings PageSet = new PageSettings();
-			PrintPageEventArgs args = new PrintPageEventArgs (e.Graphics, rectangle, this.ClientRectangle, PageSet);
+			PageSettings pageSettings = new PageSettings();
+			PrintPageEventArgs args = new PrintPageEventArgs (e.Graphics, rectangle, this.ClientRectangle, pageSettings);
 			printPageEventHandler(this, args);
 		}
 		#endregion
