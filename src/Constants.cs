@@ -45,7 +45,8 @@ namespace NoteLens
 		public static string NEW_NOTE_INIT = "New Note";
 		public static int DEFAULT_MAX_NOTES = 200;
 		/// <summary>
-		/// Progress is reported once per this many loaded notes, so 200 notes give four updates.
+		/// Progress is reported about this many times while the notes are loaded or stored, so 200
+		/// notes give an update every four notes.
 		/// </summary>
 		public static int PROGRESS_UPDATE_COUNT = 50; //# notes to load
 		/// <summary>
