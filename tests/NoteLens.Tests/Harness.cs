@@ -154,7 +154,8 @@ namespace NoteLens.Tests
 			};
 			timer.Start();
 		}
-			/// <summary>
+
+		/// <summary>
 		/// Drags the note onto the tree node, through the tree's DragOver and DragDrop events;
 		/// returns the effect that DragOver allowed.
 		/// </summary>
